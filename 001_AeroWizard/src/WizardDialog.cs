@@ -32,7 +32,26 @@ namespace Aero.Wizard
 		public Panel DialogContent;
 		private ImageButton pbNavButton;
 		private Label NonGlassTitle;
-		public string AuxiliaryTitleLinkText { get; set; }
+		private string auxiliaryTitleLinkText;
+		public string AuxiliaryTitleLinkText
+		{
+			get
+			{
+				return auxiliaryTitleLinkText;
+			}
+			set
+			{
+				// In basic mode the LinkLabel already exists, so it takes the new text and is
+				// measured and placed at the right edge again.
+				auxiliaryTitleLinkText = value;
+				if (AuxiliaryTitleLink != null)
+				{
+					AuxiliaryTitleLink.Text = value;
+					AuxiliaryTitleLink.Width = AuxiliaryTitleLink.PreferredWidth;
+					AuxiliaryTitleLink.Left = ClientSize.Width - AuxiliaryTitleLink.Width - 5;
+				}
+			}
+		}
 
         public bool AuxiliaryTitleLinkVisible
         {
@@ -142,11 +161,7 @@ namespace Aero.Wizard
 				Assembly assemblyInfo = Assembly.GetEntryAssembly();
 				if (assemblyInfo != null)
 				{
-					object[] attributes = assemblyInfo.GetCustomAttributes(typeof(AssemblyVersionAttribute), false);
-					if (attributes != null && attributes.Length > 0)
-					{
-						productVersion = ((AssemblyVersionAttribute)attributes[0]).Version;
-					}
+					productVersion = assemblyInfo.GetName().Version.ToString();
 					if (String.IsNullOrEmpty(productVersion))
 					{
 						productVersion = string.Empty;
@@ -529,15 +544,13 @@ namespace Aero.Wizard
                 Controls.Add(NonGlassTitle);
 
                 AuxiliaryTitleLink = new LinkLabel();
-                // The text is copied only here, so AuxiliaryTitleLinkText must be set before basic
-                // mode is first built.
                 AuxiliaryTitleLink.Text = AuxiliaryTitleLinkText;
                 AuxiliaryTitleLink.Font = titlefont;
 
                 SizeF LinkSize = CreateGraphics().MeasureString(AuxiliaryTitleLink.Text, AuxiliaryTitleLink.Font);
 
                 AuxiliaryTitleLink.Width = (int)LinkSize.Width;
-                AuxiliaryTitleLink.Left = Width - AuxiliaryTitleLink.Width + 15;
+                AuxiliaryTitleLink.Left = ClientSize.Width - AuxiliaryTitleLink.Width - 5;
                 AuxiliaryTitleLink.Top = pbNavButton.Top + (pbNavButton.Height / 2) - (int)(AuxiliaryTitleLink.Height / 2 * scaleFactor.Height) + 1;
                 // The right anchor keeps the link at the right edge on resize.
                 AuxiliaryTitleLink.Anchor = AnchorStyles.Top | AnchorStyles.Right;
