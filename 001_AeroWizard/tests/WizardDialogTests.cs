@@ -296,7 +296,7 @@ public class WizardDialogTests
 	/// and the details; "restart" restarts the program elevated; "restarted" is that second start.
 	/// </summary>
 	[STAThread]
-	public static void Main(string[] args)
+	static void Main(string[] args)
 	{
 		TestDialog dialog = new TestDialog();
 		if (args[0] == "about")

@@ -29,6 +29,19 @@ namespace Aero.Wizard.Properties {
             }
         }
         
+        /// <summary>
+        ///   Overrides the current thread's CurrentUICulture property for all
+        ///   resource lookups using this strongly typed resource class.
+        /// </summary>
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
         internal static System.Drawing.Bitmap leftbackbuttondisabled {
             get {
                 object obj = ResourceManager.GetObject("leftbackbuttondisabled", resourceCulture);
