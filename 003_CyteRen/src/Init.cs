@@ -133,20 +133,16 @@ namespace CyteRen
         public unsafe bool VerifyI2C(ushort device, ushort length, byte[] buffer, [MarshalAs(UnmanagedType.U1)] bool flag, BackgroundWorker worker)
         {
             CInterface* driver = this.Driver();
-            string status = flag ? "Verifying the firmware" : "Verifying the settings";
             byte[] chunk = new byte[ChunkSize];
             bool same = buffer.Length >= length;
-            for (int offset = 0; offset < length; offset += ChunkSize)
+            InChunks(length, flag ? "Verifying the firmware" : "Verifying the settings", worker, (offset, count) =>
             {
-                worker.ReportProgress(offset * 100 / length, status);
-                int count = Math.Min(ChunkSize, length - offset);
                 Check(driver->ReadI2C(device, offset, chunk, count), "Reading I2C device " + device);
                 for (int i = 0; same && i < count; i++)
                 {
                     same = chunk[i] == buffer[offset + i];
                 }
-            }
-            worker.ReportProgress(100, status);
+            });
             return same;
         }
 
@@ -154,12 +150,23 @@ namespace CyteRen
         {
             CInterface* driver = this.Driver();
             byte[] chunk = new byte[ChunkSize];
+            InChunks(length, status, worker, (offset, count) =>
+            {
+                Buffer.BlockCopy(data, offset, chunk, 0, count);
+                Check(driver->WriteI2C(device, offset, chunk, count), "Writing I2C device " + device);
+            });
+        }
+
+        /// <summary>
+        /// Hands length bytes to transfer in driver-sized chunks (offset, count), reporting the
+        /// progress before each chunk and 100 at the end.
+        /// </summary>
+        private static void InChunks(int length, string status, BackgroundWorker worker, Action<int, int> transfer)
+        {
             for (int offset = 0; offset < length; offset += ChunkSize)
             {
                 worker.ReportProgress(offset * 100 / length, status);
-                int count = Math.Min(ChunkSize, length - offset);
-                Buffer.BlockCopy(data, offset, chunk, 0, count);
-                Check(driver->WriteI2C(device, offset, chunk, count), "Writing I2C device " + device);
+                transfer(offset, Math.Min(ChunkSize, length - offset));
             }
             worker.ReportProgress(100, status);
         }
