@@ -34,6 +34,7 @@ namespace Aero.Wizard
 			{
 				Trace.WriteLine("Closing...");
 				startInfo.Start();
+				startInfo.Dispose();
 				// The window closes only after Start returns, so a refused prompt leaves it open.
 				Window.Close();
 			}
@@ -64,6 +65,7 @@ namespace Aero.Wizard
 			try
 			{
 				startInfo.Start();
+				startInfo.Dispose();
 				Window.Close();
 			}
 			catch (Win32Exception)

@@ -277,7 +277,10 @@ namespace Aero.Wizard
 			{
 				// Without visual styles the non-client height is approximated from the button: 31
 				// + 5 = 36 px before scaling.
-				CustomNonClientArea = new System.Windows.Forms.VisualStyles.VisualStyleRenderer(System.Windows.Forms.VisualStyles.VisualStyleElement.Window.Caption.Active).GetPartSize(CreateGraphics(), System.Windows.Forms.VisualStyles.ThemeSizeType.True).Height;
+				using (Graphics graphics = CreateGraphics())
+				{
+					CustomNonClientArea = new System.Windows.Forms.VisualStyles.VisualStyleRenderer(System.Windows.Forms.VisualStyles.VisualStyleElement.Window.Caption.Active).GetPartSize(graphics, System.Windows.Forms.VisualStyles.ThemeSizeType.True).Height;
+				}
 			}
 			else
 			{
@@ -358,7 +361,7 @@ namespace Aero.Wizard
             // non-client button release (0xA2), not as a client click.
             if (m.Msg == 0xA2 && AuxiliaryTitleLinkVisible)
             {
-                if (IsOverUpdateClick(m.LParam.ToInt32()))
+                if (IsOverUpdateClick(unchecked((int)(long)m.LParam)))
                 {
                     AuxiliaryTitleLinkClick();
                 }
@@ -371,7 +374,7 @@ namespace Aero.Wizard
                 // windows and keep their own hit tests.
                 if (result.ToInt32() == 1)
                 {
-                    if (IsOnGlass(m.LParam.ToInt32()))
+                    if (IsOnGlass(unchecked((int)(long)m.LParam)))
                     {
                         m.Result = (IntPtr)2;
                     }
@@ -391,7 +394,7 @@ namespace Aero.Wizard
             // Backspace goes back only when BackspaceGoesBack is set and the control focused
             // inside the active UserControl is not another UserControl. Alt+Left goes back
             // regardless of that setting.
-            if (BackspaceGoesBack && e.KeyData == Keys.Back && !((ActiveControl as UserControl).ActiveControl is UserControl))
+            if (BackspaceGoesBack && e.KeyData == Keys.Back && !((ActiveControl as UserControl)?.ActiveControl is UserControl))
             {
                 GoBack(sender, e);
             }
@@ -493,7 +496,9 @@ namespace Aero.Wizard
 
 				if (NonGlassTitle != null)
 				{
-					SizeF TextSize = CreateGraphics().MeasureString(NonGlassTitle.Text, NonGlassTitle.Font);
+					Graphics graphics = CreateGraphics();
+					SizeF TextSize = graphics.MeasureString(NonGlassTitle.Text, NonGlassTitle.Font);
+					graphics.Dispose();
 
 					NonGlassTitle.Top = pbNavButton.Top + (pbNavButton.Height / 2) - (int)((TextSize.Height / 2) * scaleFactor.Height) + 5;
 					NonGlassTitle.Left = pbNavButton.Width + (int)(5 * scaleFactor.Width) + (int)(20 * scaleFactor.Width) + 2;
@@ -534,7 +539,8 @@ namespace Aero.Wizard
                 NonGlassTitle.Text = Text;
                 NonGlassTitle.Font = titlefont;
 
-                SizeF TextSize = CreateGraphics().MeasureString(NonGlassTitle.Text, NonGlassTitle.Font);
+                Graphics graphics = CreateGraphics();
+                SizeF TextSize = graphics.MeasureString(NonGlassTitle.Text, NonGlassTitle.Font);
 
                 NonGlassTitle.Width = (int)TextSize.Width + 100;
                 // This leaves room for the button, icon and gaps. Unscaled it is 29 + 5 + 20 + 2 =
@@ -547,7 +553,8 @@ namespace Aero.Wizard
                 AuxiliaryTitleLink.Text = AuxiliaryTitleLinkText;
                 AuxiliaryTitleLink.Font = titlefont;
 
-                SizeF LinkSize = CreateGraphics().MeasureString(AuxiliaryTitleLink.Text, AuxiliaryTitleLink.Font);
+                SizeF LinkSize = graphics.MeasureString(AuxiliaryTitleLink.Text, AuxiliaryTitleLink.Font);
+                graphics.Dispose();
 
                 AuxiliaryTitleLink.Width = (int)LinkSize.Width;
                 AuxiliaryTitleLink.Left = ClientSize.Width - AuxiliaryTitleLink.Width - 5;
@@ -630,7 +637,8 @@ namespace Aero.Wizard
 			rect2.top = 0;
 			rect2.right = rect.right - rect.left;
 			rect2.bottom = rect.bottom - rect.top;
-			IntPtr intPtr = Graphics.FromHwnd(hwnd).GetHdc();
+			Graphics graphics = Graphics.FromHwnd(hwnd);
+			IntPtr intPtr = graphics.GetHdc();
 			IntPtr hdc = UnmanagedAPI.CreateCompatibleDC(intPtr);
 			IntPtr intPtr2;
 			IntPtr gdiObj = IntPtr.Zero;
@@ -678,13 +686,18 @@ namespace Aero.Wizard
 					UnmanagedAPI.DeleteDC(hdc);
 				}
 			}
+			graphics.ReleaseHdc(intPtr);
+			graphics.Dispose();
 		}
 		private void DrawPageIcon()
 		{
-			Graphics g = Graphics.FromHwnd(Handle);
-			// Drawn straight onto the window outside the paint cycle, 5 px right of the back
-			// button at 18 px scaled, matching the offset used for the glass title.
-			g.DrawImage(Icon.ToBitmap(), pbNavButton.Right + (5 * scaleFactor.Width), pbNavButton.Top + (5 * scaleFactor.Height), 18 * scaleFactor.Width, 18 * scaleFactor.Height);
+			using (Graphics g = Graphics.FromHwnd(Handle))
+			using (Bitmap icon = Icon.ToBitmap())
+			{
+				// Drawn straight onto the window outside the paint cycle, 5 px right of the back
+				// button at 18 px scaled, matching the offset used for the glass title.
+				g.DrawImage(icon, pbNavButton.Right + (5 * scaleFactor.Width), pbNavButton.Top + (5 * scaleFactor.Height), 18 * scaleFactor.Width, 18 * scaleFactor.Height);
+			}
 		}
 
         protected override void OnPaint(PaintEventArgs e)
@@ -705,7 +718,10 @@ namespace Aero.Wizard
                     {
                         AuxiliaryTitleLinkWidth = (int)e.Graphics.MeasureString(AuxiliaryTitleLinkText, titlefont).Width;
                     }
-                    DrawTextOnGlass(Handle, AuxiliaryTitleLinkText, new Font(titlefont, FontStyle.Underline), new Rectangle((ClientRectangle.Width - AuxiliaryTitleLinkWidth - 10), -pbNavButton.Bottom + 5, AuxiliaryTitleLinkWidth, GlassMargins.Top + CustomNonClientArea), 10);
+                    using (Font linkfont = new Font(titlefont, FontStyle.Underline))
+                    {
+                        DrawTextOnGlass(Handle, AuxiliaryTitleLinkText, linkfont, new Rectangle((ClientRectangle.Width - AuxiliaryTitleLinkWidth - 10), -pbNavButton.Bottom + 5, AuxiliaryTitleLinkWidth, GlassMargins.Top + CustomNonClientArea), 10);
+                    }
                 }
             }
             else

@@ -104,11 +104,13 @@ public class WizardDialogTests
 	[InlineData("back button")]
 	[InlineData("Alt+Left")]
 	[InlineData("Backspace")]
+	[InlineData("Backspace on a plain control")]
 	public void GoingBackRestoresThePreviousPage(string how)
 	{
 		TestDialog dialog = new TestDialog();
 		dialog.BackspaceGoesBack = true;
-		UserControl first = new UserControl(), second = new UserControl();
+		UserControl first = new UserControl();
+		Control second = how == "Backspace on a plain control" ? (Control)new TextBox() : new UserControl();
 		dialog.SwitchToPage(first);
 		dialog.SwitchToPage(second);
 		dialog.Show();
@@ -212,6 +214,8 @@ public class WizardDialogTests
 			Assert.Equal(40, dialog.DialogContent.Top);
 			Assert.Equal((IntPtr)2, dialog.Send(0x84, 0, new Point(200, 20)));
 			Assert.Equal((IntPtr)1, dialog.Send(0x84, 0, new Point(200, 100)));
+			// A window DC that a glass paint left taken would end that program when finalized.
+			Assert.Equal("painted on glass\n", RunAsEntryProgram("glass"));
 		}
 		finally
 		{
@@ -293,7 +297,8 @@ public class WizardDialogTests
 
 	/// <summary>
 	/// The program that RunAsEntryProgram starts: "about" chooses the About item and prints the box
-	/// and the details; "restart" restarts the program elevated; "restarted" is that second start.
+	/// and the details; "restart" restarts the program elevated; "restarted" is that second start;
+	/// "glass" paints on glass and collects what the paint left.
 	/// </summary>
 	[STAThread]
 	static void Main(string[] args)
@@ -323,6 +328,15 @@ public class WizardDialogTests
 			dialog.Show();
 			Console.Write("returned: " + dialog.RestartElevated("restarted") + "\n");
 			Console.Write("closed: " + dialog.IsDisposed + "\n");
+		}
+		else if (args[0] == "glass")
+		{
+			Environment.SetEnvironmentVariable("WINAPI_STUB_COMPOSITION", "1");
+			dialog.Show();
+			dialog.Refresh();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Console.Write("painted on glass\n");
 		}
 		else
 		{
