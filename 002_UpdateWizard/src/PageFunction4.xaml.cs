@@ -148,7 +148,8 @@ namespace UpdateWizard
                 // failure, e.Result stays false and the settings step is skipped.
                 if ((bool)e.Result == true)
                 {
-                    Device = 32164;
+                    // Switched on the UI thread behind the firmware reports already queued there.
+                    Dispatcher.Invoke(new Action(() => Device = 32164), DispatcherPriority.Normal);
                     Scanner.WriteI2C(Device, (Int16)WizardData.numBytesBufferOut, WizardData.BufferOut, worker);
                     e.Result = Scanner.VerifyI2C(Device, (UInt16)WizardData.numBytesBufferOut, WizardData.BufferOut, false, worker);
                 }
@@ -172,8 +173,8 @@ namespace UpdateWizard
             if (e.ProgressPercentage < 100)
             {
                 statusParam.Text = (string)e.UserState;
-                // Device is set on the worker thread and read here to tell whether firmware or
-                // settings are being written.
+                // Device tells whether firmware or settings are being written; the worker's switch
+                // to settings reaches this thread after the firmware's reports.
                 if (Device == 32162)
                 {
                     msgFirmware.Visibility = Visibility.Visible;
@@ -192,7 +193,8 @@ namespace UpdateWizard
             if (WizardState.Upgrade == false)
                 msgDetails.Visibility = Visibility.Collapsed;
 
-            if ((bool)e.Result == false)
+            // A scanner call that threw ends the work without a result, which is a failure too.
+            if (e.Error != null || (bool)e.Result == false)
             {
                 ProgramResult.Text = "Programming failed!";
                 ProgramResult.Visibility = Visibility.Visible;

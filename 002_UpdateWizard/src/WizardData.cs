@@ -131,8 +131,8 @@ namespace UpdateWizard
 
             try
             {
-                // A missing PID ends the search with false, before any other device field or
-                // catalogue entry is read. This path leaves the scanner open.
+                // A missing PID closes the scanner and ends the search with false, before any
+                // other device field or catalogue entry is read.
                 ScannerData.PID = myScanner.GetDeviceInfo((int)DevInfo.ProducutID, Language_Id);
 
                 if (String.IsNullOrEmpty(ScannerData.PID))
@@ -142,6 +142,7 @@ namespace UpdateWizard
             }
             catch (CyteRenException)
             {
+                myScanner.CloseScanner();
                 return false;
             }
 

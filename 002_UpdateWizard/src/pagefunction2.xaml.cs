@@ -111,12 +111,19 @@ namespace UpdateWizard
             // order.
             WizardData.SectionIndex = (ushort)ButtonBar.Children.IndexOf(myButton);
             WizardData.ModelSection = CyteRenIni.GetSectionValuesAsList(WizardData.SectionList[WizardData.SectionIndex]);
+            // A model chosen on page 3 belongs to the section it was chosen in.
+            if (WizardData.SectionList[WizardData.SectionIndex] != WizardData.SelectedSection)
+            {
+                WizardData.SelectedModel = null;
+            }
             WizardData.SelectedSection = WizardData.SectionList[WizardData.SectionIndex];
 
             // Do we need to do anything?
             if (WizardData.SelectedSection == WizardData.FoundScannerSection)
             {
                 WizardState.Message = string.Empty;
+                // In the found section only a model chosen on page 3 is a change.
+                WizardData.Upgraded = !string.IsNullOrEmpty(WizardData.SelectedModel);
             }
             else
             {

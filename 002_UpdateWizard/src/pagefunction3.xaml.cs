@@ -24,6 +24,8 @@ namespace UpdateWizard
         private ListBoxItem lbi;
         private int FirstModelIndex;
         private int IndexRead;
+        private bool UpgradedRead;
+        private string SelectedModelRead;
         private string Firmware;
 
         private DispatcherTimer polling;
@@ -131,6 +133,10 @@ namespace UpdateWizard
             tbSerial.SelectAll();
             tbSerial.Focus();
 
+            // What choosing the model read again restores.
+            UpgradedRead = WizardData.Upgraded;
+            SelectedModelRead = WizardData.SelectedModel;
+
             // Set after NewPID is loaded. The SelectionChanged this raises sees IndexRead and does
             // not flag an upgrade.
             this.listboxModels.SelectedIndex = IndexRead;
@@ -169,6 +175,17 @@ namespace UpdateWizard
                 WizardData.SelectedModel = (string)foo.Content;
                 WizardData.Upgraded = true;
             }
+            else
+            {
+                WizardData.SelectedModel = SelectedModelRead;
+                WizardData.Upgraded = UpgradedRead;
+            }
+        }
+
+        private void PageFunction3_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded starts the polling again when the page is shown once more.
+            polling.IsEnabled = false;
         }
 
         private void listboxModels_MouseEnter(object sender, MouseEventArgs e)
